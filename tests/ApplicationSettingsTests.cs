@@ -141,7 +141,7 @@ namespace WindowsFormsApplication3
             serializer.Serialize(writer, dictionary);
             Assert.Contains("<dictionary>", writer.ToString());
 
-            var read = (SerializableDictionary<string, int>)serializer.Deserialize(new StringReader(writer.ToString()));
+            SerializableDictionary<string, int> read = (SerializableDictionary<string, int>)serializer.Deserialize(new StringReader(writer.ToString()));
             Assert.Equal(dictionary.OrderBy(pair => pair.Key), read.OrderBy(pair => pair.Key));
             Assert.Empty((SerializableDictionary<string, int>)serializer.Deserialize(new StringReader("<dictionary />")));
         }
