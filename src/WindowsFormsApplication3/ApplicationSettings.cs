@@ -351,7 +351,7 @@ namespace WindowsFormsApplication3
         
         /// <summary>
         /// Writes only when something changed; returns false with nothing written when no change
-        /// was flagged.
+        /// was flagged, and false with the change still flagged when writing failed.
         /// </summary>
         public bool SaveAppSettings()
         {
@@ -373,6 +373,8 @@ namespace WindowsFormsApplication3
                     // The false argument overwrites the whole file rather than appending.
                     mWriteFile = new StreamWriter(APP_DATA_PATH + "\\Transformice Standalone\\transformice.settings", false, Encoding.UTF8);
                     mXmlSerializer.Serialize(mWriteFile, this);
+                    ret = true;
+                    this.appSettingsChanged = false;
                 }
                 catch (Exception ex)
                 {
@@ -387,10 +389,6 @@ namespace WindowsFormsApplication3
                     {
                         mWriteFile.Close();
                     }
-                    // Runs in finally, so the method returns true and clears the change flag even
-                    // when writing threw; a failed save is not retried on the next call.
-                    ret = true;
-                    this.appSettingsChanged = false;
                 }
             }
 
