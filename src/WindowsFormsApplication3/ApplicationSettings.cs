@@ -370,9 +370,13 @@ namespace WindowsFormsApplication3
                     // Serializing this type goes through the public properties, so the setters run
                     // again when the file is read back.
                     mXmlSerializer = new XmlSerializer(typeof(ApplicationSettingsManager));
-                    // The false argument overwrites the whole file rather than appending.
-                    mWriteFile = new StreamWriter(APP_DATA_PATH + "\\Transformice Standalone\\transformice.settings", false, Encoding.UTF8);
+                    // Written to a side file first, so a failed write leaves the saved file whole.
+                    string path = APP_DATA_PATH + "\\Transformice Standalone\\transformice.settings";
+                    mWriteFile = new StreamWriter(path + ".tmp", false, Encoding.UTF8);
                     mXmlSerializer.Serialize(mWriteFile, this);
+                    mWriteFile.Close();
+                    File.Delete(path);
+                    File.Move(path + ".tmp", path);
                     ret = true;
                     this.appSettingsChanged = false;
                 }
