@@ -50,7 +50,7 @@ namespace WindowsFormsApplication3
         string m_roomJoin;
         string m_screenshotDir;
         Keys m_screenshotKey;
-        string m_fileTimeFromat;
+        string m_fileTimeFormat;
         string m_fileNamePrefix;
         int m_alignment;
         Keys m_alignHotKey;
@@ -144,13 +144,13 @@ namespace WindowsFormsApplication3
         {
             get
             {
-                return m_fileTimeFromat;
+                return m_fileTimeFormat;
             }
             set
             {
-                if (value != m_fileTimeFromat)
+                if (value != m_fileTimeFormat)
                 {
-                    m_fileTimeFromat = value;
+                    m_fileTimeFormat = value;
                     this.appSettingsChanged = true;
                 }
             }
@@ -423,7 +423,7 @@ namespace WindowsFormsApplication3
                     this.m_roomJoin = app_settings.RoomJoin;
                     this.m_screenshotDir = app_settings.ScreenshotDir;
                     this.m_screenshotKey = app_settings.ScreenShotKey;
-                    this.m_fileTimeFromat = app_settings.FileTimeFormat;
+                    this.m_fileTimeFormat = app_settings.FileTimeFormat;
                     this.m_fileNamePrefix = app_settings.FileNamePrefix;
                     this.m_alignment = app_settings.Alignment;
                     this.m_alignHotKey = app_settings.AlignHotKey;
@@ -461,7 +461,7 @@ namespace WindowsFormsApplication3
                 this.m_serverIndex = 0;
                 this.m_roomJoin = "reddit";
                 this.m_screenshotDir = "";
-                this.m_fileTimeFromat = "MM-dd-yyyy HHmmss_fff";
+                this.m_fileTimeFormat = "MM-dd-yyyy HHmmss_fff";
                 this.m_fileNamePrefix = "Transformice ";
                 this.m_screenshotKey = Keys.F9;
                 m_fullscreenHotKey = Keys.F11;
@@ -492,7 +492,7 @@ namespace WindowsFormsApplication3
             //convert old version to compatible
             if(m_version < CURRENT_VERSION)
             {
-                this.m_fileTimeFromat = "MM-dd-yyyy HHmmss_fff";
+                this.m_fileTimeFormat = "MM-dd-yyyy HHmmss_fff";
                 this.m_fileNamePrefix = "Transformice ";
                 this.m_optionsHotKey = Keys.F1;
                 m_fullscreenHotKey = Keys.F11;
