@@ -75,8 +75,7 @@ namespace WindowsFormsApplication3
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("value");
-                TValue value = this[key];
-                valueSerializer.Serialize(writer, value);
+                valueSerializer.Serialize(writer, this[key]);
                 writer.WriteEndElement();
 
                 writer.WriteEndElement();
